@@ -144,7 +144,7 @@ namespace SortEverythingIntoChests
                     // Break for each item ONLY if the item has been fully
                     // dispatched to other chests already and the player
                     // inventory item is now empty, skip this slot
-                    if (thisStackSize == 0) break;
+                    if (thisStackSize <= 0) break;
 
                     var chestDistance = Vector3.Distance(connectedContainer.transform.position, Player.m_localPlayer.transform.position);
                     // The range is compared in world units against the player's position at the
