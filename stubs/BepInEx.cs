@@ -52,17 +52,17 @@ namespace BepInEx.Configuration
 
     public class ConfigFile
     {
-        private readonly string m_path;
-        private readonly Dictionary<string, string> m_fileValues = new Dictionary<string, string>();
-        private readonly List<string> m_lines = new List<string>();
-        private string m_lastSection;
+        private readonly string path;
+        private readonly Dictionary<string, string> fileValues = new Dictionary<string, string>();
+        private readonly List<string> lines = new List<string>();
+        private string lastSection;
 
         /// <summary>
         /// Read the values that the file already holds, by section and key
         /// </summary>
         public ConfigFile(string path)
         {
-            m_path = path;
+            this.path = path;
             if (!File.Exists(path)) return;
             string section = "";
             foreach (string line in File.ReadAllLines(path))
@@ -75,7 +75,7 @@ namespace BepInEx.Configuration
                 else if (!text.StartsWith("#") && text.Contains("="))
                 {
                     int split = text.IndexOf('=');
-                    m_fileValues[section + "\n" + text.Substring(0, split).Trim()] = text.Substring(split + 1).Trim();
+                    fileValues[section + "\n" + text.Substring(0, split).Trim()] = text.Substring(split + 1).Trim();
                 }
             }
         }
@@ -86,21 +86,21 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T> { Value = defaultValue };
-            if (m_fileValues.TryGetValue(section + "\n" + key, out string text))
+            if (fileValues.TryGetValue(section + "\n" + key, out string text))
             {
                 entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
             }
 
-            if (section != m_lastSection)
+            if (section != lastSection)
             {
-                m_lines.Add("[" + section + "]");
-                m_lastSection = section;
+                lines.Add("[" + section + "]");
+                lastSection = section;
             }
-            m_lines.Add("");
-            m_lines.Add("# " + description);
-            m_lines.Add(key + " = " + Convert.ToString(entry.Value, CultureInfo.InvariantCulture));
-            Directory.CreateDirectory(Path.GetDirectoryName(m_path));
-            File.WriteAllLines(m_path, m_lines);
+            lines.Add("");
+            lines.Add("# " + description);
+            lines.Add(key + " = " + Convert.ToString(entry.Value, CultureInfo.InvariantCulture));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, lines);
             return entry;
         }
     }

@@ -18,7 +18,7 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        private readonly List<Component> m_components = new List<Component>();
+        private readonly List<Component> components = new List<Component>();
 
         public Transform transform { get; } = new Transform();
 
@@ -33,14 +33,14 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component, new()
         {
             T component = new T { name = name, gameObject = this };
-            m_components.Add(component);
+            components.Add(component);
             typeof(T).GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
             return component;
         }
 
         public T GetComponent<T>()
         {
-            return m_components.OfType<T>().FirstOrDefault();
+            return components.OfType<T>().FirstOrDefault();
         }
     }
 
