@@ -30,7 +30,7 @@ class Program
         Console.WriteLine("Hover text: " + containers[0].GetHoverText());
 
         Print("Before", inventory, containers);
-        Input.keyDownThisFrame = args.Length > 0 ? args[0] : "g";
+        Input.keyDownThisFrame = args.Length > 0 ? Enum.Parse<KeyCode>(args[0], true) : KeyCode.G;
         player.Update();
         Input.keyDownThisFrame = null;
         Print("After", inventory, containers);

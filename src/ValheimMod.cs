@@ -134,12 +134,12 @@ namespace SortEverythingIntoChests
                 }
 
                 int thisStackSize = playerItem.m_stack;
-                bool found = false;
-                int maxSize = 0;
 
                 // Look at all connected containers/chests
                 foreach (var connectedContainer in ContainerLifecycle._containers)
                 {
+                    bool found = false;
+                    int maxSize = 0;
                     if (connectedContainer == null) continue;
                     // Break for each item ONLY if the item has been fully
                     // dispatched to other chests already and the player
@@ -285,9 +285,7 @@ namespace SortEverythingIntoChests
             {
                 try
                 {
-                    // The key is read by its lower-cased name from the config string, not from
-                    // configDepositKey.
-                    if (Input.GetKeyDown(keyDepositString.Value.ToLower()))
+                    if (Input.GetKeyDown(configDepositKey))
                     {
                         doIt();
                         // Returning false skips the game's own Player.Update for the frame in

@@ -101,13 +101,13 @@ namespace UnityEngine
     public static class Input
     {
         /// <summary>
-        /// The name of the key that went down in this frame, set by the host; null when none did
+        /// The key that went down in this frame, set by the host; null when none did
         /// </summary>
-        public static string keyDownThisFrame;
+        public static KeyCode? keyDownThisFrame;
 
-        public static bool GetKeyDown(string name)
+        public static bool GetKeyDown(KeyCode key)
         {
-            return name == keyDownThisFrame;
+            return key == keyDownThisFrame;
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using SortEverythingIntoChests;
@@ -46,7 +47,7 @@ public class PluginTests
         Container near = Chest(5, Item("Wood", 10));
         Container far = Chest(50, Item("Stone", 10));
 
-        Press(player, "h");
+        Press(player, KeyCode.H);
 
         Assert.Equal(KeyCode.H, ValheimMod.configDepositKey);
         Assert.Equal(15, near.GetInventory().GetItem(0).m_stack);
@@ -97,9 +98,9 @@ public class PluginTests
         Player player = SpawnPlayer(Item("Wood", 5));
         Container chest = Chest(5, Item("Wood", 10));
 
-        Press(player, "h");
+        Press(player, KeyCode.H);
         Assert.Equal(10, chest.GetInventory().GetItem(0).m_stack);
-        Press(player, "g");
+        Press(player, KeyCode.G);
         Assert.Equal(15, chest.GetInventory().GetItem(0).m_stack);
     }
 
@@ -112,7 +113,7 @@ public class PluginTests
         Container first = Chest(5, Item("Wood", 30));
         Container second = Chest(5, Item("Wood", 3));
 
-        Press(player, "g");
+        Press(player, KeyCode.G);
 
         Assert.Empty(player.GetInventory().GetAllItems());
         Assert.Equal(new[] { 50, 20 }, first.GetInventory().GetAllItems().ConvertAll(item => item.m_stack));
@@ -127,10 +128,11 @@ public class PluginTests
         player.GetInventory().AddItem(Item("Wood", 5), 0, 0);
         player.GetInventory().AddItem(Item("Wood", 5), 7, 1);
         player.GetInventory().GetItemAt(0, 2).m_equipped = true;
+        Chest(5, Enumerable.Range(0, 32).Select(_ => Item("Stone", 50)).ToArray());
         Chest(5, Item("Wood", 10));
         Chest(200, Item("Stone", 10));
 
-        Press(player, "g");
+        Press(player, KeyCode.G);
 
         Assert.Equal(4, player.GetInventory().GetAllItems().Count);
     }
@@ -175,7 +177,7 @@ public class PluginTests
         return gameObject.AddComponent<Container>();
     }
 
-    private static void Press(Player player, string key)
+    private static void Press(Player player, KeyCode key)
     {
         Input.keyDownThisFrame = key;
         player.Update();
