@@ -161,10 +161,10 @@ namespace SortEverythingIntoChests
                     List<ItemDrop.ItemData> containerItems = boxInventory.GetAllItems();
                     // Names only, used to check quickly whether the chest holds this kind of item
                     // before going through its stacks.
-                    List<String> res = boxInventory.GetAllItems().Select(c => c.m_shared.m_name).ToList();
+                    List<String> containerItemNames = boxInventory.GetAllItems().Select(c => c.m_shared.m_name).ToList();
 
                     // If this chest has this item, move or stack
-                    if (res.Contains(playerItem.m_shared.m_name))
+                    if (containerItemNames.Contains(playerItem.m_shared.m_name))
                     {
                         found = true;
                         // Iterate every box item looking for the same item
