@@ -121,8 +121,8 @@ namespace SortEverythingIntoChests
 
             // Loop on each player inventory item
             int startPosition = playerInventory.GetWidth() + excludeTheseFirstSlots;
-            int inventoryitems = (playerInventory.GetWidth() * playerInventory.GetHeight());
-            for (int i = startPosition; i < inventoryitems; i++)
+            int inventorySlots = (playerInventory.GetWidth() * playerInventory.GetHeight());
+            for (int i = startPosition; i < inventorySlots; i++)
             {
                 Vector2Int gridVec = ConvertToGrid(i);
                 ItemDrop.ItemData playerItem = playerInventory.GetItemAt(gridVec.x, gridVec.y);
