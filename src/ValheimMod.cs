@@ -186,7 +186,7 @@ namespace SortEverythingIntoChests
                                         boxInventory.MoveItemToThis(playerInventory, playerItem, thisStackSize, boxInventoryLocation.x, boxInventoryLocation.y);
                                         // This stack is now fully placed, so the zero check ends
                                         // the container loop for this item.
-                                        thisStackSize -= thisStackSize;
+                                        thisStackSize = 0;
                                         // Inventory changed, refresh
                                         Traverse.Create(boxInventory).Method("Changed").GetValue();
                                         break;
