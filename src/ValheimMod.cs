@@ -117,10 +117,9 @@ namespace SortEverythingIntoChests
         {
             // Get player
             Inventory playerInventory = Player.m_localPlayer.GetInventory();
-            int excludeTheseFirstSlots = ValheimMod.excludedSlots.Value;
 
             // Loop on each player inventory item
-            int startPosition = playerInventory.GetWidth() + excludeTheseFirstSlots;
+            int startPosition = playerInventory.GetWidth() + excludedSlots.Value;
             int inventorySlots = (playerInventory.GetWidth() * playerInventory.GetHeight());
             for (int i = startPosition; i < inventorySlots; i++)
             {
